@@ -81,7 +81,11 @@ public sealed class HandValueEstimator
 
     public static int DoraFromIndicator(int indicatorIndex)
     {
-        return indicatorIndex;
+        // Number suits wrap 9 -> 1, winds North -> East, dragons Red -> White.
+        if (TileCode.IsNumberSuit(indicatorIndex))
+            return TileCode.RankOf(indicatorIndex) == 9 ? indicatorIndex - 8 : indicatorIndex + 1;
+        if (indicatorIndex <= 30) return indicatorIndex == 30 ? 27 : indicatorIndex + 1;
+        return indicatorIndex == 33 ? 31 : indicatorIndex + 1;
     }
 
     private static int CountDora(ParsedHand hand, int[] all, GameContext ctx)
