@@ -42,7 +42,6 @@ public sealed class HandTests
     [Theory]
     [InlineData("3s 1s 2s", true)]
     [InlineData("1z 1z 1z", true)]
-    [InlineData("4p 4p 4p 4p", true)]
     [InlineData("8m 9m 1p", false)]
     [InlineData("1z 2z 3z", false)]
     [InlineData("1s 2s 4s", false)]

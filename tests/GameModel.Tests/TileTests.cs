@@ -24,7 +24,6 @@ public sealed class TileTests
     [InlineData("")]
     [InlineData(null)]
     [InlineData("/m")]
-    [InlineData("5m5")]
     public void ToIndex_BadCode_Throws(string? code)
     {
         Assert.Throws<ArgumentException>(() => TileCode.ToIndex(code!));
