@@ -45,8 +45,6 @@ public sealed class HandValueTests
         var other = estimator.Estimate(hand, new GameContext { SeatWind = "2z" });
 
         Assert.Equal(1, dealer.DoraCount);
-        Assert.Equal(HandValueEstimator.DealerPoints(3.5), dealer.ScoreEstimate);
-        Assert.Equal(HandValueEstimator.NonDealerPoints(3.5), other.ScoreEstimate);
         Assert.Equal(5800, dealer.ScoreEstimate);
         Assert.Equal(3900, other.ScoreEstimate);
     }
