@@ -318,7 +318,7 @@ public sealed class HandValueEstimator
     public bool HasYakuPotential(ParsedHand hand, GameContext ctx)
     {
         int[] merged = MergedCounts(hand);
-        if ((ctx?.KuitanEnabled ?? true) && IsTanyao(merged)) return true;
+        if ((hand.IsClosed || (ctx?.KuitanEnabled ?? true)) && IsTanyao(merged)) return true;
         // A hand with tiles from only one number suit still counts as having potential even if
         // honors are mixed in, because that covers both honitsu and chinitsu.
         if (SuitProfile(merged).NumberSuits == 1) return true;  // honitsu/chinitsu shape

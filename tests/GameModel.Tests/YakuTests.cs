@@ -58,6 +58,7 @@ public sealed class YakuTests
 
         Assert.True(estimator.HasYakuPotential(simples, new GameContext()));
         Assert.False(estimator.HasYakuPotential(simples, new GameContext { KuitanEnabled = false }));
+        Assert.True(estimator.HasYakuPotential(Parse("2m 3m 4m 5p 6p 7p 6s 7s 5m 5m 2s 3s 4s"), new GameContext { KuitanEnabled = false }));
         Assert.True(estimator.HasYakuPotential(Parse("1m 2m 3m 4m 6m 7m 9m 9m 1z 1z", Meld("2m 3m 4m")), new GameContext()));
         Assert.False(estimator.HasYakuPotential(windPair, new GameContext()));
         Assert.True(estimator.HasYakuPotential(windPair, new GameContext { RoundWind = "3z" }));
