@@ -20,70 +20,7 @@ public static class ShantenCalculator
     /// Cache key packing a whole hand: 34 tile counts at three bits each plus the meld count, split
     /// over two 64-bit words.
     /// </summary>
-    private readonly struct ShantenKey : System.IEquatable<ShantenKey>
-    {
-        private readonly ulong _lo;
-        private readonly ulong _hi;
-
-        public ShantenKey(ulong Lo, ulong Hi)
-        {
-            _lo = Lo; _hi = Hi;
-        }
-
-        public ulong Lo { get => _lo; init => _lo = value; }
-        public ulong Hi { get => _hi; init => _hi = value; }
-
-        public override string ToString()
-        {
-            System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            builder.Append("ShantenKey");
-            builder.Append(" { ");
-            if (PrintMembers(builder))
-            {
-                builder.Append(' ');
-            }
-            builder.Append('}');
-            return builder.ToString();
-        }
-        private bool PrintMembers(System.Text.StringBuilder builder)
-        {
-            builder.Append("Lo = ");
-            builder.Append(Lo.ToString());
-            builder.Append(", Hi = ");
-            builder.Append(Hi.ToString());
-            return true;
-        }
-
-        public static bool operator !=(ShantenKey left, ShantenKey right)
-        {
-            return !(left == right);
-        }
-
-        public static bool operator ==(ShantenKey left, ShantenKey right)
-        {
-            return left.Equals(right);
-        }
-
-        public override int GetHashCode()
-        {
-            return System.Collections.Generic.EqualityComparer<ulong>.Default.GetHashCode(_lo) * -1521134295 + System.Collections.Generic.EqualityComparer<ulong>.Default.GetHashCode(_hi);
-        }
-        public override bool Equals(object? obj)
-        {
-            return obj is ShantenKey other && Equals(other);
-        }
-
-        public bool Equals(ShantenKey other)
-        {
-            return System.Collections.Generic.EqualityComparer<ulong>.Default.Equals(_lo, other._lo) && System.Collections.Generic.EqualityComparer<ulong>.Default.Equals(_hi, other._hi);
-        }
-
-        public void Deconstruct(out ulong Lo, out ulong Hi)
-        {
-            Lo = this.Lo;
-            Hi = this.Hi;
-        }
-    }
+    private readonly record struct ShantenKey(ulong Lo, ulong Hi);
 
     /// <summary>
     /// Whole-hand result memo, shared across threads and keyed by concealed counts plus meld count.
@@ -94,70 +31,7 @@ public static class ShantenCalculator
     // capped in size.
     private static readonly ConcurrentDictionary<int, SuitShapes> SuitCache = new();
 
-    private readonly struct SuitShapes : System.IEquatable<SuitShapes>
-    {
-        private readonly List<(int Sets, int Partials)> _noHead;
-        private readonly List<(int Sets, int Partials)> _withHead;
-
-        public SuitShapes(List<(int Sets, int Partials)> NoHead, List<(int Sets, int Partials)> WithHead)
-        {
-            _noHead = NoHead; _withHead = WithHead;
-        }
-
-        public List<(int Sets, int Partials)> NoHead { get => _noHead; init => _noHead = value; }
-        public List<(int Sets, int Partials)> WithHead { get => _withHead; init => _withHead = value; }
-
-        public override string ToString()
-        {
-            System.Text.StringBuilder builder = new System.Text.StringBuilder();
-            builder.Append("SuitShapes");
-            builder.Append(" { ");
-            if (PrintMembers(builder))
-            {
-                builder.Append(' ');
-            }
-            builder.Append('}');
-            return builder.ToString();
-        }
-        private bool PrintMembers(System.Text.StringBuilder builder)
-        {
-            builder.Append("NoHead = ");
-            builder.Append(NoHead);
-            builder.Append(", WithHead = ");
-            builder.Append(WithHead);
-            return true;
-        }
-
-        public static bool operator !=(SuitShapes left, SuitShapes right)
-        {
-            return !(left == right);
-        }
-
-        public static bool operator ==(SuitShapes left, SuitShapes right)
-        {
-            return left.Equals(right);
-        }
-
-        public override int GetHashCode()
-        {
-            return System.Collections.Generic.EqualityComparer<System.Collections.Generic.List<System.ValueTuple<int, int>>>.Default.GetHashCode(_noHead) * -1521134295 + System.Collections.Generic.EqualityComparer<System.Collections.Generic.List<System.ValueTuple<int, int>>>.Default.GetHashCode(_withHead);
-        }
-        public override bool Equals(object? obj)
-        {
-            return obj is SuitShapes other && Equals(other);
-        }
-
-        public bool Equals(SuitShapes other)
-        {
-            return System.Collections.Generic.EqualityComparer<System.Collections.Generic.List<System.ValueTuple<int, int>>>.Default.Equals(_noHead, other._noHead) && System.Collections.Generic.EqualityComparer<System.Collections.Generic.List<System.ValueTuple<int, int>>>.Default.Equals(_withHead, other._withHead);
-        }
-
-        public void Deconstruct(out List<(int Sets, int Partials)> NoHead, out List<(int Sets, int Partials)> WithHead)
-        {
-            NoHead = this.NoHead;
-            WithHead = this.WithHead;
-        }
-    }
+    private readonly record struct SuitShapes(List<(int Sets, int Partials)> NoHead, List<(int Sets, int Partials)> WithHead);
 
     /// <summary>
     /// Tiles 0..20 fill bits 0..62 of lo and tiles 21..33 fill bits 0..38 of hi, so the meld count
