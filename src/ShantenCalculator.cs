@@ -360,12 +360,12 @@ public static class ShantenCalculator
     /// <summary>Keeps only Pareto-optimal (more sets, more partials) points.</summary>
     private static List<(int Sets, int Partials)> Pareto(IEnumerable<(int Sets, int Partials)> points)
     {
-        var unique = new List<(int, int)>();
+        var unique = new List<(int Sets, int Partials)>();
         foreach (var p in points)
             if (!unique.Contains(p))
                 unique.Add(p);
 
-        var result = new List<(int, int)>();
+        var result = new List<(int Sets, int Partials)>();
         foreach (var p in unique)
         {
             bool dominated = false;
@@ -373,7 +373,7 @@ public static class ShantenCalculator
             {
                 // p is dropped when some q is at least as good on both counts and better on one;
                 // (2,1) drops (1,1) and (2,0), but (3,0) and (2,1) both stay.
-                if (q.Item1 >= p.Item1 && q.Item2 >= p.Item2 && (q.Item1 > p.Item1 || q.Item2 > p.Item2))
+                if (q.Sets >= p.Sets && q.Partials >= p.Partials && (q.Sets > p.Sets || q.Partials > p.Partials))
                 {
                     dominated = true;
                     break;
