@@ -171,9 +171,9 @@ public sealed class CallAdvisor
         var counts = postCall.ConcealedCounts;
         int shanten = ShantenCalculator.BestDiscardShanten(postCall);
         int best = 0;
-        // 34 is the number of distinct tile kinds. Each discard is tried in place by changing the
-        // shared counts array and is restored before the next one.
-        for (int t = 0; t < 34; t++)
+        // Each discard is tried in place by changing the shared counts array and is restored before
+        // the next one.
+        for (int t = 0; t < TileCode.Count; t++)
         {
             if (counts[t] == 0) continue;
             // The counts array belongs to postCall, so lowering it changes the hand passed to
@@ -198,7 +198,7 @@ public sealed class CallAdvisor
     {
         var counts = postCall.ConcealedCounts;
         int shanten = ShantenCalculator.BestDiscardShanten(postCall);
-        for (int t = 0; t < 34; t++)
+        for (int t = 0; t < TileCode.Count; t++)
         {
             if (counts[t] == 0) continue;
             // The same in-place trial as above: counts[t] is restored before an early return, so
@@ -224,7 +224,7 @@ public sealed class CallAdvisor
         if (discards is null || discards.Count == 0) return true; // nothing to check against
         var counts = postCall.ConcealedCounts;
         bool tenpai = false;
-        for (int t = 0; t < 34; t++)
+        for (int t = 0; t < TileCode.Count; t++)
         {
             if (counts[t] == 0) continue;
             counts[t]--;

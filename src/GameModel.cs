@@ -161,7 +161,7 @@ public sealed class HandValueEstimator
         // This is the hand's own array, not a copy, and each candidate tile is added and then
         // removed again. Any exception in between would leave the caller's hand altered.
         int[] concealed = hand.ConcealedCounts;
-        for (int idx = 0; idx < 34; idx++)
+        for (int idx = 0; idx < TileCode.Count; idx++)
         {
             if (concealed[idx] >= 4) continue;
             concealed[idx]++;
@@ -227,7 +227,7 @@ public sealed class HandValueEstimator
         if (!TileCode.IsNumberSuit(winTile)) return false;
 
         int[] concealed = hand.ConcealedCounts;
-        for (int pairIdx = 0; pairIdx < 34; pairIdx++)
+        for (int pairIdx = 0; pairIdx < TileCode.Count; pairIdx++)
         {
             // Indices 31 to 33 are the dragons, so only number tiles and winds may serve as the
             // pair here.
@@ -252,7 +252,7 @@ public sealed class HandValueEstimator
         // Works on a copy because the greedy split consumes tiles and may fail partway through.
         int[] remaining = (int[])counts.Clone();
         bool found = false;
-        for (int idx = 0; idx < 34; idx++)
+        for (int idx = 0; idx < TileCode.Count; idx++)
         {
             while (remaining[idx] > 0)
             {
@@ -292,7 +292,7 @@ public sealed class HandValueEstimator
         if (hand.IsClosed) return true;   // riichi counts as a yaku
 
         int[] concealed = hand.ConcealedCounts;
-        for (int idx = 0; idx < 34; idx++)
+        for (int idx = 0; idx < TileCode.Count; idx++)
         {
             if (concealed[idx] >= 4) continue;
             concealed[idx]++;
@@ -337,7 +337,7 @@ public sealed class HandValueEstimator
 
     private static bool IsTanyao(int[] all)
     {
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
             if (all[i] > 0 && TileCode.IsTerminalOrHonor(i)) return false;
         return true;
     }
@@ -347,7 +347,7 @@ public sealed class HandValueEstimator
     {
         var has = new bool[3];
         bool honor = false;
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
         {
             if (all[i] == 0) continue;
             if (TileCode.IsHonor(i)) honor = true;
@@ -376,7 +376,7 @@ public sealed class HandValueEstimator
         foreach (var m in hand.Melds)
             if (m.Kind == MeldKind.Chi) return false;
 
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
         {
             int c = hand.ConcealedCounts[i];
             if (c == 0) continue;
@@ -397,7 +397,7 @@ public sealed class HandValueEstimator
     private static bool IsChiitoitsu(ParsedHand hand)
     {
         int pairs = 0;
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
         {
             int c = hand.ConcealedCounts[i];
             if (c == 0) continue;
@@ -729,7 +729,7 @@ public sealed class ParsedHand
     {
         // The hand must have exactly 34 counts, one per tile type. A null meld list becomes empty,
         // so Melds is never null.
-        if (concealedCounts == null || concealedCounts.Length != 34)
+        if (concealedCounts == null || concealedCounts.Length != TileCode.Count)
             throw new ArgumentException("concealedCounts must have length 34.");
         ConcealedCounts = concealedCounts;
         Melds = melds ?? Array.Empty<Meld>();
@@ -766,7 +766,7 @@ public sealed class ParsedHand
 
     public static ParsedHand FromNotations(IEnumerable<string> concealed, IEnumerable<MeldInput> melds = null)
     {
-        var counts = new int[34];
+        var counts = new int[TileCode.Count];
         int aka = 0;
         foreach (var tile in concealed)
         {

@@ -42,7 +42,7 @@ public static class ShantenCalculator
     {
         ulong lo = 0, hi = 0;
         for (int i = 0; i < 21; i++) lo |= (ulong)(counts[i] & 7) << (i * 3);
-        for (int i = 21; i < 34; i++) hi |= (ulong)(counts[i] & 7) << ((i - 21) * 3);
+        for (int i = 21; i < TileCode.Count; i++) hi |= (ulong)(counts[i] & 7) << ((i - 21) * 3);
         hi |= (ulong)(meldCount & 7) << 39;
         return new ShantenKey(lo, hi);
     }
@@ -83,7 +83,7 @@ public static class ShantenCalculator
     {
         int[] counts = hand.ConcealedCounts;
         int best = int.MaxValue;
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
         {
             if (counts[i] == 0)
                 continue;
@@ -108,7 +108,7 @@ public static class ShantenCalculator
             discards.Add(TileCode.ToIndex(tile));
 
         int[] counts = hand.ConcealedCounts;
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
         {
             if (counts[i] >= 4)
                 continue;
@@ -169,7 +169,7 @@ public static class ShantenCalculator
         int best = Decompose(work, 0, 0, 0, needSets, false);
 
         // Try each pair as the head.
-        for (int idx = 0; idx < 34; idx++)
+        for (int idx = 0; idx < TileCode.Count; idx++)
         {
             if (work[idx] >= 2)
             {
@@ -194,12 +194,12 @@ public static class ShantenCalculator
                                  int needSets, bool hasPair)
     {
         int firstUsed = start;
-        while (firstUsed < 34 && counts[firstUsed] == 0)
+        while (firstUsed < TileCode.Count && counts[firstUsed] == 0)
             firstUsed++;
 
         // Stops once sets plus partials fill every needed slot, since more groups cannot lower the
         // count further.
-        if (firstUsed >= 34 || sets + partials >= needSets)
+        if (firstUsed >= TileCode.Count || sets + partials >= needSets)
             return 2 * needSets - 2 * sets - Math.Min(partials, needSets - sets) - (hasPair ? 1 : 0);
 
         int best = Unreachable;
@@ -408,7 +408,7 @@ public static class ShantenCalculator
     {
         if (meldCount > 0) return Unreachable;
         int pairs = 0, distinct = 0;
-        for (int i = 0; i < 34; i++)
+        for (int i = 0; i < TileCode.Count; i++)
         {
             if (counts[i] >= 1) distinct++;
             if (counts[i] >= 2) pairs++;
