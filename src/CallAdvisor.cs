@@ -87,10 +87,10 @@ public sealed class CallAdvisor
 
             // An open hand needs a yaku route after the call: a pon/kan of a yakuhai tile
             // or a route the estimator finds in the called hand.
-            bool isLock = best.rec is CallRecommendation.Pon or CallRecommendation.Kan;
+            bool isTripletCall = best.rec is CallRecommendation.Pon or CallRecommendation.Kan;
             // Only a pon or kan can make a yakuhai triplet; a chi on an honour is never offered
             // since ChiPairs returns no pairs for honours.
-            bool yakuhaiCall = isLock && IsYakuhaiTile(tile, ctx);
+            bool yakuhaiCall = isTripletCall && IsYakuhaiTile(tile, ctx);
             bool yakuRoute = yakuhaiCall || PostCallYakuRoute(best.after, ctx);
 
             // The checks run in this order: no yaku first, then furiten tenpai, then too early to

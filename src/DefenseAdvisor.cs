@@ -35,7 +35,7 @@ public sealed class DefenseAdvisor
             }
 
         // An opponent with 12 or more discards is late in the hand and likely near a win.
-        bool handNearTenpai = (ctx.Opponents?.Count > 0
+        bool opponentNearTenpai = (ctx.Opponents?.Count > 0
             ? ctx.Opponents.Max(o => o.DiscardPile.Count) : 0) >= 12;
 
         // The first candidate is taken to be the tile just drawn, and only when the player has a
@@ -56,7 +56,7 @@ public sealed class DefenseAdvisor
             // wait or a late opponent means folding.
             fold = n >= 2
                 ? playerHan < 5
-                : playerHan < 3 || waitWeighted < 6 || handNearTenpai;
+                : playerHan < 3 || waitWeighted < 6 || opponentNearTenpai;
         }
         else // tenpai
         {

@@ -132,11 +132,11 @@ public sealed class HandValueEstimator
         {
             // The second argument is the meld count, which is 0 here because this path only runs
             // for a hand with no melds.
-            int dangleShanten = ShantenCalculator.ChiitoitsuShanten(all, 0);
+            int chiitoiShanten = ShantenCalculator.ChiitoitsuShanten(all, 0);
             // Chiitoitsu is assumed only when it is within two steps of completion and strictly
             // ahead of the standard shape. A tie goes to the standard shape.
-            chiitoiForm = dangleShanten <= 2
-                && dangleShanten < ShantenCalculator.StandardShanten(all, 0);
+            chiitoiForm = chiitoiShanten <= 2
+                && chiitoiShanten < ShantenCalculator.StandardShanten(all, 0);
         }
 
         if ((hand.IsClosed && IsChiitoitsu(hand)) || chiitoiForm)
@@ -169,8 +169,8 @@ public sealed class HandValueEstimator
             // The hand is mutated in place through the shared ConcealedCounts array, so every path
             // out of this iteration must undo the increment before returning or moving on; a
             // missed decrement would leave the caller's hand one tile heavier.
-            bool atTenpai = ShantenCalculator.Calculate(hand).Shanten == -1;
-            if (atTenpai)
+            bool completed = ShantenCalculator.Calculate(hand).Shanten == -1;
+            if (completed)
             {
                 int[] merged = MergedCounts(hand);
                 bool yakuAvailable = DetectYaku(merged, hand, ctx, reliableOnly: false).Count > 0;
@@ -297,8 +297,8 @@ public sealed class HandValueEstimator
             if (concealed[idx] >= 4) continue;
             concealed[idx]++;
 
-            bool atTenpai = ShantenCalculator.Calculate(hand).Shanten == -1;
-            if (atTenpai)
+            bool completed = ShantenCalculator.Calculate(hand).Shanten == -1;
+            if (completed)
             {
                 int[] merged = MergedCounts(hand);
                 // Only the reliable-only pass counts here, so sanshoku, ittsuu and iipeiko, which

@@ -42,18 +42,18 @@ public static class TileNames
         int last = 0;
         // Set to true after each code and reset by any text between codes, so a comma goes only
         // between codes that touch. Example: "5m0p x1z" gives "Characters 5, Red Dots 5 xEast".
-        bool first = false;
+        bool afterCode = false;
         foreach (Match m in Token.Matches(text))
         {
             if (m.Index > last)
             {
                 sb.Append(text, last, m.Index - last);
-                first = false;
+                afterCode = false;
             }
-            if (first) sb.Append(", ");
+            if (afterCode) sb.Append(", ");
             sb.Append(ToDisplay(m.Value));
             last = m.Index + m.Length;
-            first = true;
+            afterCode = true;
         }
         // Appends any text after the last match, or the whole string when nothing matched.
         sb.Append(text, last, text.Length - last);
